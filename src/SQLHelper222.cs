@@ -384,7 +384,7 @@ namespace SQLHelper
         public static SqlTransaction GetSqlTransaction()
         {
             string connectionString = ConfigurationSettings.AppSettings.Get("ConnectionString");
-            using (SqlConnection connection = new SqlConnection(connectionString))
+            SqlConnection connection = new SqlConnection(connectionString);
             {
                 connection.Open();
                 SqlTransaction myTrans = connection.BeginTransaction();
