@@ -276,14 +276,15 @@ public class TdsServer
                 int iColumn = oFirst == null ? -1 : Array.FindIndex(oFirst.aNames, s => s.Equals(oParam.sName.TrimStart('@'), StringComparison.OrdinalIgnoreCase));
                 Type oType = iColumn < 0 ? typeof(string) : oFirst.aTypes[iColumn];
                 object oValue = iColumn < 0 || oFirst.aRows.Count == 0 ? null : oFirst.aRows[0][iColumn];
+                byte bScale = Result.Scale(new[] { oValue });
                 w.Write((byte)0xAC);
                 w.Write((ushort)aParams.IndexOf(oParam));
                 BVarChar(w, oParam.sName);
                 w.Write((byte)1);
                 w.Write(0);
                 w.Write((ushort)1);
-                WriteType(w, oType, Result.Scale(new[] { oValue }));
-                WriteValue(w, oType, Result.Scale(new[] { oValue }), oValue);
+                WriteType(w, oType, bScale);
+                WriteValue(w, oType, bScale, oValue);
             }
         }
         bool bCount = aResults.Count == 0 && iAffected >= 0;
@@ -521,12 +522,12 @@ public class Result
     public Result(NpgsqlDataReader oReader)
     {
         aNames = Enumerable.Range(0, oReader.FieldCount).Select(oReader.GetName).ToArray();
-        aTypes = Enumerable.Range(0, oReader.FieldCount).Select(oReader.GetFieldType).ToArray();
+        aTypes = Enumerable.Range(0, oReader.FieldCount).Select(oReader.GetFieldType).Select(t => t == typeof(DateOnly) ? typeof(DateTime) : t).ToArray();
         while (oReader.Read())
         {
             object[] aRow = new object[oReader.FieldCount];
             oReader.GetValues(aRow);
-            aRows.Add(aRow);
+            aRows.Add(aRow.Select(o => o is DateOnly dDate ? dDate.ToDateTime(TimeOnly.MinValue) : o).ToArray());
         }
         aScales = Enumerable.Range(0, aNames.Length).Select(i => Scale(aRows.Select(a => a[i]))).ToArray();
     }
