@@ -80,10 +80,15 @@ public class JobTests
     }
 
     [Fact]
-    public void RejectedStatementAndEmptyResult()
+    public void RejectedStatementComesBackWithItsMessage()
     {
         Exception oEx = Assert.Throws<Exception>(() => SQLHelper222.ExecuteSql("select * from t_no_such_table"));
         Assert.Contains("t_no_such_table", oEx.Message);
+    }
+
+    [Fact]
+    public void GetSingleOnNoRowIsNull()
+    {
         Assert.Null(SQLHelper222.GetSingle("select current_database() where false"));
     }
 
