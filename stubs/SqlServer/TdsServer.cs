@@ -60,14 +60,14 @@ public class TdsServer
                     // VERSION, ENCRYPTION (not supported), INSTOPT, MARS (off)
                     w.Write(new byte[] { 0, 0, 21, 0, 6, 1, 0, 27, 0, 1, 2, 0, 28, 0, 1, 4, 0, 29, 0, 1, 0xFF, 11, 0, 0, 0, 0, 0, 2, 0, 0 });
                 }
-                else if (bType == 0x10 && !Login(aData, w))
-                {
-                    Send(oOut.ToArray());
-                    return;
-                }
                 else if (bType != 0x10)
                 {
                     Request(bType, bStatus, aData, w);
+                }
+                else if (!Login(aData, w))
+                {
+                    Send(oOut.ToArray());
+                    return;
                 }
                 Send(oOut.ToArray());
             }
@@ -125,10 +125,11 @@ public class TdsServer
     bool Login(byte[] a, BinaryWriter w)
     {
         string Field(int iAt) => Encoding.Unicode.GetString(a, BitConverter.ToUInt16(a, iAt), BitConverter.ToUInt16(a, iAt + 2) * 2);
+        int iPassword = BitConverter.ToUInt16(a, 44);
         byte[] aPassword = new byte[BitConverter.ToUInt16(a, 46) * 2];
         for (int i = 0; i < aPassword.Length; i++)
         {
-            int b = a[BitConverter.ToUInt16(a, 44) + i] ^ 0xA5;
+            int b = a[iPassword + i] ^ 0xA5;
             aPassword[i] = (byte)(((b & 0x0F) << 4) | (b >> 4));
         }
         NpgsqlConnectionStringBuilder oBuilder = new NpgsqlConnectionStringBuilder(sPgConnection)
@@ -198,15 +199,18 @@ public class TdsServer
     void Transaction(ushort iRequest, BinaryWriter w)
     {
         // 5 begin, 7 commit, 8 rollback; the ENVCHANGE that SqlClient waits for is 8, 9 or 10
-        string sSQL = iRequest == 5 ? "BEGIN" : iRequest == 7 ? "COMMIT" : "ROLLBACK";
-        new NpgsqlCommand(sSQL, oPg).ExecuteNonQuery();
+        bool bBegin = iRequest == 5;
+        new NpgsqlCommand(bBegin ? "BEGIN" : iRequest == 7 ? "COMMIT" : "ROLLBACK", oPg).ExecuteNonQuery();
+        // the new value is the transaction's descriptor on begin, the old one on commit and rollback
+        byte[] aNew = bBegin ? aTransaction : Array.Empty<byte>();
+        byte[] aOld = bBegin ? Array.Empty<byte>() : aTransaction;
         Token(w, 0xE3, t =>
         {
-            t.Write((byte)(iRequest == 5 ? 8 : iRequest == 7 ? 9 : 10));
-            t.Write((byte)(iRequest == 5 ? 8 : 0));
-            t.Write(iRequest == 5 ? aTransaction : Array.Empty<byte>());
-            t.Write((byte)(iRequest == 5 ? 0 : 8));
-            t.Write(iRequest == 5 ? Array.Empty<byte>() : aTransaction);
+            t.Write((byte)(bBegin ? 8 : iRequest == 7 ? 9 : 10));
+            t.Write((byte)aNew.Length);
+            t.Write(aNew);
+            t.Write((byte)aOld.Length);
+            t.Write(aOld);
         });
         Done(w, 0xFD, 0, 0, 0);
     }
