@@ -55,34 +55,34 @@ namespace SQLHelper
         {
             System.Type oSqlType;
             //取自变量的类型
-            oSqlType = sFiledValue.GetType();
+            oSqlType = sFiledValue == null ? System.Type.GetType("System.DBNull") : sFiledValue.GetType();
 
             sSQL_Filed = sSQL_Filed + "," + sFiledName;
             if (oSqlType == System.Type.GetType("System.Double"))
             {
-                sSQL_Value = sSQL_Value + "," + sFiledValue;
+                sSQL_Value = sSQL_Value + "," + System.Convert.ToString(sFiledValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (oSqlType == System.Type.GetType("System.Single"))
             {
-                sSQL_Value = sSQL_Value + "," + sFiledValue;
+                sSQL_Value = sSQL_Value + "," + System.Convert.ToString(sFiledValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (oSqlType == System.Type.GetType("System.Int16"))
             {
-                sSQL_Value = sSQL_Value + "," + sFiledValue;
+                sSQL_Value = sSQL_Value + "," + System.Convert.ToString(sFiledValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (oSqlType == System.Type.GetType("System.Int32"))
             {
-                sSQL_Value = sSQL_Value + "," + sFiledValue;
+                sSQL_Value = sSQL_Value + "," + System.Convert.ToString(sFiledValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (oSqlType == System.Type.GetType("System.Int64"))
             {
-                sSQL_Value = sSQL_Value + "," + sFiledValue;
+                sSQL_Value = sSQL_Value + "," + System.Convert.ToString(sFiledValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (oSqlType == System.Type.GetType("System.Decimal"))
             {
-                sSQL_Value = sSQL_Value + "," + sFiledValue;
+                sSQL_Value = sSQL_Value + "," + System.Convert.ToString(sFiledValue, System.Globalization.CultureInfo.InvariantCulture);
             }
-            else if (oSqlType == System.Type.GetType("System.String"))
+            else if (oSqlType == System.Type.GetType("System.String") || oSqlType == System.Type.GetType("System.Guid") || oSqlType == System.Type.GetType("System.Char"))
             {
                 if (sFiledValue.ToString().ToLower() == "getdate()")
                 {
@@ -95,7 +95,7 @@ namespace SQLHelper
             }
             else if (oSqlType == System.Type.GetType("System.DateTime"))
             {
-                sSQL_Value = sSQL_Value + ",'" + sFiledValue + "'";
+                sSQL_Value = sSQL_Value + ",'" + ((System.DateTime)sFiledValue).ToString("s") + "'";
             }
             else if (oSqlType == System.Type.GetType("System.Boolean"))
             {
@@ -109,6 +109,10 @@ namespace SQLHelper
                     sSQL_Value += ",0";
                 }
 
+            }
+            else if (oSqlType == System.Type.GetType("System.DBNull"))
+            {
+                sSQL_Value += ",NULL";
             }
             else
             {

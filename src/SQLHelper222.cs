@@ -86,7 +86,7 @@ namespace SQLHelper
         public static int ExecuteNonQuery(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
             SqlCommand cmd = new SqlCommand();
-            String strCon = ConfigurationSettings.AppSettings.Get("ConnectionString");
+            String strCon = connectionString;
             using (Conn = new SqlConnection(strCon))
             {
                 PrepareCommand(cmd, Conn, null, cmdType, cmdText, commandParameters);
@@ -257,6 +257,7 @@ namespace SQLHelper
             }
             catch (Exception e)
             {
+                sqlcon.Close();
                 throw new Exception(e.Message);
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using Pub_Class;
@@ -9,6 +10,9 @@ using Xunit;
 // The jobs of the library against the SQL Server stand-in that `bash stubs/start.sh` leaves running
 public class JobTests
 {
+    // the calling program hands ExecuteNonQuery the ConnectionString of its app config
+    static readonly string sConnection = ConfigurationManager.AppSettings["ConnectionString"];
+
     [Fact]
     public void ConfiguredConnectionsReachTheirOwnDatabases()
     {
@@ -51,7 +55,7 @@ public class JobTests
     public void TypedParametersReachTheSqlAndComeBack()
     {
         SQLHelper222.ExecuteSql("drop table if exists t_job4; create table t_job4(sName varchar(20), iQty int)");
-        int iRows = SQLHelper222.ExecuteNonQuery(SQLHelper222.strCon, CommandType.Text, "insert into t_job4(sName, iQty) values(@Name, @Qty)",
+        int iRows = SQLHelper222.ExecuteNonQuery(sConnection, CommandType.Text, "insert into t_job4(sName, iQty) values(@Name, @Qty)",
             MySqlParameter.CreateSqlParamter("@Name", SqlDbType.NVarChar, "螺丝"),
             MySqlParameter.CreateSqlParamter("@Qty", SqlDbType.Int, 7));
         Assert.Equal(1, iRows);
@@ -69,13 +73,17 @@ public class JobTests
         SQLHelper222.ExecuteSql("drop table if exists t_job5; create table t_job5(sCode varchar(10), iQty int)");
         foreach (string sCode in new[] { "A", "B" })
         {
-            SQLHelper222.ExecuteNonQuery(SQLHelper222.strCon, CommandType.Text, "insert into t_job5(sCode, iQty) values(@Code, 1)",
+            SQLHelper222.ExecuteNonQuery(sConnection, CommandType.Text, "insert into t_job5(sCode, iQty) values(@Code, 1)",
                 MySqlParameter.CreateSqlParamter("@Code", SqlDbType.VarChar, sCode));
         }
         Assert.Equal(2, SQLHelper222.ExecuteSql("update t_job5 set iQty = iQty * 10"));
         Assert.Equal(20L, SQLHelper222.GetSingle("select sum(iQty) from t_job5"));
         DataSet oSet = SQLHelper222.Query("select sCode from t_job5 order by sCode", "t_job5");
         Assert.Equal("B", oSet.Tables["t_job5"].Rows[1]["sCode"]);
+        // a connection string of another database is the one used
+        new ClsCNK3().RunProcReturn("drop table if exists t_job5_k3", "t_job5_k3");
+        SQLHelper222.ExecuteNonQuery(sConnection.Replace("Database=erp", "Database=k3"), CommandType.Text, "create table t_job5_k3 as select current_database() as db");
+        Assert.Equal("k3", new ClsCNK3().RunProcReturn("select db from t_job5_k3", "t_job5_k3").Tables["t_job5_k3"].Rows[0]["db"]);
         SQLHelper222.close();
     }
 
