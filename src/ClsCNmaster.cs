@@ -16,7 +16,6 @@ namespace SQLHelper
             : base()
         {
 
-            ClsIni oIni = new ClsIni();
             sServer = ClsIni.ReadIni("Erp", "Server", ClsPub.AppPath + @"\HXErp.ini");
             sDataBase = "master";
             sUser = ClsIni.ReadIni("Erp", "UserName", ClsPub.AppPath + @"\HXErp.ini");

@@ -86,8 +86,7 @@ namespace SQLHelper
         public static int ExecuteNonQuery(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
             SqlCommand cmd = new SqlCommand();
-            String strCon = connectionString;
-            using (Conn = new SqlConnection(strCon))
+            using (Conn = new SqlConnection(connectionString))
             {
                 PrepareCommand(cmd, Conn, null, cmdType, cmdText, commandParameters);
                 int val = cmd.ExecuteNonQuery();
@@ -386,11 +385,8 @@ namespace SQLHelper
         {
             string connectionString = ConfigurationSettings.AppSettings.Get("ConnectionString");
             SqlConnection connection = new SqlConnection(connectionString);
-            {
-                connection.Open();
-                SqlTransaction myTrans = connection.BeginTransaction();
-                return myTrans;
-            }
+            connection.Open();
+            return connection.BeginTransaction();
         }
 
         /// <summary>
