@@ -54,36 +54,36 @@ public class JobTests
     [Fact]
     public void TypedParametersReachTheSqlAndComeBack()
     {
-        SQLHelper222.ExecuteSql("drop table if exists t_job4; create table t_job4(sName varchar(20), iQty int)");
-        int iRows = SQLHelper222.ExecuteNonQuery(sConnection, CommandType.Text, "insert into t_job4(sName, iQty) values(@Name, @Qty)",
+        SQLHelper222.ExecuteSql("drop table if exists t_parts; create table t_parts(sName varchar(20), iQty int)");
+        int iRows = SQLHelper222.ExecuteNonQuery(sConnection, CommandType.Text, "insert into t_parts(sName, iQty) values(@Name, @Qty)",
             MySqlParameter.CreateSqlParamter("@Name", SqlDbType.NVarChar, "螺丝"),
             MySqlParameter.CreateSqlParamter("@Qty", SqlDbType.Int, 7));
         Assert.Equal(1, iRows);
-        Assert.Equal("螺丝", SQLHelper222.GetSingle("select sName from t_job4 where iQty = 7"));
+        Assert.Equal("螺丝", SQLHelper222.GetSingle("select sName from t_parts where iQty = 7"));
 
-        SQLHelper222.ExecuteSql("create or replace function job4_double(qty int, out total int) language sql as 'select qty * 2'");
+        SQLHelper222.ExecuteSql("create or replace function p_double(qty int, out total int) language sql as 'select qty * 2'");
         SqlParameter oTotal = MySqlParameter.CreateSqlParamter("@total", SqlDbType.Int, DBNull.Value, 4, ParameterDirection.Output);
-        SQLHelper222.RunProcedure("job4_double", new IDataParameter[] { MySqlParameter.CreateSqlParamter("@qty", SqlDbType.Int, 21), oTotal }, out int iAffected);
+        SQLHelper222.RunProcedure("p_double", new IDataParameter[] { MySqlParameter.CreateSqlParamter("@qty", SqlDbType.Int, 21), oTotal }, out int iAffected);
         Assert.Equal(42, oTotal.Value);
     }
 
     [Fact]
     public void QueriesOnTheAppConfig()
     {
-        SQLHelper222.ExecuteSql("drop table if exists t_job5; create table t_job5(sCode varchar(10), iQty int)");
+        SQLHelper222.ExecuteSql("drop table if exists t_codes; create table t_codes(sCode varchar(10), iQty int)");
         foreach (string sCode in new[] { "A", "B" })
         {
-            SQLHelper222.ExecuteNonQuery(sConnection, CommandType.Text, "insert into t_job5(sCode, iQty) values(@Code, 1)",
+            SQLHelper222.ExecuteNonQuery(sConnection, CommandType.Text, "insert into t_codes(sCode, iQty) values(@Code, 1)",
                 MySqlParameter.CreateSqlParamter("@Code", SqlDbType.VarChar, sCode));
         }
-        Assert.Equal(2, SQLHelper222.ExecuteSql("update t_job5 set iQty = iQty * 10"));
-        Assert.Equal(20L, SQLHelper222.GetSingle("select sum(iQty) from t_job5"));
-        DataSet oSet = SQLHelper222.Query("select sCode from t_job5 order by sCode", "t_job5");
-        Assert.Equal("B", oSet.Tables["t_job5"].Rows[1]["sCode"]);
+        Assert.Equal(2, SQLHelper222.ExecuteSql("update t_codes set iQty = iQty * 10"));
+        Assert.Equal(20L, SQLHelper222.GetSingle("select sum(iQty) from t_codes"));
+        DataSet oSet = SQLHelper222.Query("select sCode from t_codes order by sCode", "t_codes");
+        Assert.Equal("B", oSet.Tables["t_codes"].Rows[1]["sCode"]);
         // a connection string of another database is the one used
-        new ClsCNK3().RunProcReturn("drop table if exists t_job5_k3", "t_job5_k3");
-        SQLHelper222.ExecuteNonQuery(sConnection.Replace("Database=erp", "Database=k3"), CommandType.Text, "create table t_job5_k3 as select current_database() as db");
-        Assert.Equal("k3", new ClsCNK3().RunProcReturn("select db from t_job5_k3", "t_job5_k3").Tables["t_job5_k3"].Rows[0]["db"]);
+        new ClsCNK3().RunProcReturn("drop table if exists t_other_db", "t_other_db");
+        SQLHelper222.ExecuteNonQuery(sConnection.Replace("Database=erp", "Database=k3"), CommandType.Text, "create table t_other_db as select current_database() as db");
+        Assert.Equal("k3", new ClsCNK3().RunProcReturn("select db from t_other_db", "t_other_db").Tables["t_other_db"].Rows[0]["db"]);
         SQLHelper222.close();
     }
 
@@ -114,34 +114,34 @@ public class JobTests
     [Fact]
     public void TransactionsCommitOrRollBack()
     {
-        SQLHelper222.ExecuteSql("drop table if exists t_job7; create table t_job7(iNo int default 1)");
-        Assert.True(SQLHelper222.ExecuteSqlTran(new ArrayList { "insert into t_job7 default values", "insert into t_job7 default values" }));
-        Assert.Equal(2L, SQLHelper222.GetSingle("select count(*) from t_job7"));
+        SQLHelper222.ExecuteSql("drop table if exists t_trans; create table t_trans(iNo int default 1)");
+        Assert.True(SQLHelper222.ExecuteSqlTran(new ArrayList { "insert into t_trans default values", "insert into t_trans default values" }));
+        Assert.Equal(2L, SQLHelper222.GetSingle("select count(*) from t_trans"));
 
         SqlTransaction oTrans = SQLHelper222.GetSqlTransaction();
-        Assert.Equal(1, SQLHelper222.ExecuteNonQuery(oTrans, CommandType.Text, "insert into t_job7(iNo) values(@No)",
+        Assert.Equal(1, SQLHelper222.ExecuteNonQuery(oTrans, CommandType.Text, "insert into t_trans(iNo) values(@No)",
             MySqlParameter.CreateSqlParamter("@No", SqlDbType.Int, 3)));
         oTrans.Rollback();
-        Assert.Equal(2L, SQLHelper222.GetSingle("select count(*) from t_job7"));
+        Assert.Equal(2L, SQLHelper222.GetSingle("select count(*) from t_trans"));
     }
 
     [Fact]
     public void FailingTransactionKeepsNothing()
     {
-        SQLHelper222.ExecuteSql("drop table if exists t_job7_fail; create table t_job7_fail(iNo int default 1)");
-        Assert.False(SQLHelper222.ExecuteSqlTran(new ArrayList { "insert into t_job7_fail default values", "insert into t_no_such_table default values" }));
-        Assert.Equal(0L, SQLHelper222.GetSingle("select count(*) from t_job7_fail"));
+        SQLHelper222.ExecuteSql("drop table if exists t_trans_fail; create table t_trans_fail(iNo int default 1)");
+        Assert.False(SQLHelper222.ExecuteSqlTran(new ArrayList { "insert into t_trans_fail default values", "insert into t_no_such_table default values" }));
+        Assert.Equal(0L, SQLHelper222.GetSingle("select count(*) from t_trans_fail"));
     }
 
     [Fact]
     public void StoredProceduresRunAsFunctions()
     {
-        SQLHelper222.ExecuteSql("create or replace function job8_items(n int) returns table(iNo int) language sql as 'select generate_series(1, n)';"
-            + " create or replace function job8_status(n int) returns int language sql as 'select n + 1'");
+        SQLHelper222.ExecuteSql("create or replace function p_items(n int) returns table(iNo int) language sql as 'select generate_series(1, n)';"
+            + " create or replace function p_status(n int) returns int language sql as 'select n + 1'");
         IDataParameter[] Params() => new IDataParameter[] { MySqlParameter.CreateSqlParamter("@n", SqlDbType.Int, 3) };
 
         int iRead = 0;
-        using (SqlDataReader oReader = SQLHelper222.RunProcedure("job8_items", Params()))
+        using (SqlDataReader oReader = SQLHelper222.RunProcedure("p_items", Params()))
         {
             while (oReader.Read())
             {
@@ -149,9 +149,9 @@ public class JobTests
             }
         }
         Assert.Equal(3, iRead);
-        Assert.Equal(4, SQLHelper222.RunProcedure("job8_status", Params(), out int iRows));
-        Assert.Equal(3, SQLHelper222.RunProcedure("job8_items", Params(), "t_items").Tables["t_items"].Rows.Count);
-        Assert.Equal(3, SQLHelper222.RunProcedure("job8_items", Params(), "t_items", 30).Tables["t_items"].Rows.Count);
+        Assert.Equal(4, SQLHelper222.RunProcedure("p_status", Params(), out int iRows));
+        Assert.Equal(3, SQLHelper222.RunProcedure("p_items", Params(), "t_items").Tables["t_items"].Rows.Count);
+        Assert.Equal(3, SQLHelper222.RunProcedure("p_items", Params(), "t_items", 30).Tables["t_items"].Rows.Count);
     }
 
     // master is reached with the [Erp] login, as ClsCNmaster does, with the values as parameters
