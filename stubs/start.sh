@@ -16,7 +16,10 @@ if [ ! -f "$PGDATA/PG_VERSION" ]; then
     mkdir -p "$PGDATA" && chown postgres "$PGDATA"
     runuser -u postgres -- "$PGBIN/initdb" -D "$PGDATA" -A trust --auth-host=scram-sha-256 >/dev/null
 fi
-if ! runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PGDATA" status >/dev/null; then
+# Ask the server itself: one that was killed leaves its lock files behind, and while its PID is
+# unreaped or taken by another process, pg_ctl status and the server's own lock check call it running.
+if ! "$PGBIN/pg_isready" -q -h 127.0.0.1 -p $PGPORT; then
+    rm -f "$PGDATA/postmaster.pid" "$PGDATA/.s.PGSQL.$PGPORT.lock"
     runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PGDATA" -l "$PGDATA/log" -w \
         -o "-p $PGPORT -c listen_addresses=127.0.0.1 -k $PGDATA" start >/dev/null
 fi
